@@ -111,9 +111,9 @@ namespace FlatMapGen
                 BetaWorld newWorld = BetaWorld.Create(worldName);
                 BetaChunkManager newChunkManager = newWorld.GetChunkManager();
                 newWorld.Level.LevelName = worldName;
-                // The last argument is the entered floor height, so the spawn height follows the
-                // top layer of the floor.
-                newWorld.Level.Spawn = new SpawnPoint(20, 20, mapHeight);
+                // The second argument, y, is the entered floor height, so the spawn height follows
+                // the top layer of the floor.
+                newWorld.Level.Spawn = new SpawnPoint(20, mapHeight, 20);
 
                 if (isSurvival == true)
                 {
@@ -169,8 +169,9 @@ namespace FlatMapGen
         /// layer from 2 to height - 1 is the chosen material, so the top surface is at y = height -
         /// 1. For example, height 10 gives bedrock at 0 and 1 and material at 2 through 9. Bedrock
         /// is written first, so when height is below 7 the material loops that start at height - 5
-        /// overwrite it. With height 5, layers 0 to 4 are all material. When height is 2 or less,
-        /// the material loops do not run.
+        /// overwrite it. No loop starts below y = 0: with heights 2 to 5, layers 0 to height - 1 are
+        /// all material, height 1 leaves bedrock at y = 1 over material at y = 0, and a height of 0
+        /// or less leaves the bedrock alone.
         /// </summary>
         static void FlatChunk(ChunkRef chunk, int height, string type)
         {
@@ -189,7 +190,7 @@ namespace FlatMapGen
                     }
                     // This loop, the single top layer and the loop from 2 to height - 5 together
                     // cover every layer from 2 to height - 1, each with the same block.
-                    for (int y = height - 5; y < height - 1; y++)
+                    for (int y = Math.Max(0, height - 5); y < height - 1; y++)
                     {
                         for (int z = 0; z < 16; z++)
                         {
@@ -199,7 +200,7 @@ namespace FlatMapGen
                             }
                         }
                     }
-                    for (int y = height - 1; y < height; y++)
+                    for (int y = Math.Max(0, height - 1); y < height; y++)
                     {
                         for (int z = 0; z < 16; z++)
                         {
@@ -231,7 +232,7 @@ namespace FlatMapGen
                             }
                         }
                     }
-                    for (int y = height - 5; y < height - 1; y++)
+                    for (int y = Math.Max(0, height - 5); y < height - 1; y++)
                     {
                         for (int z = 0; z < 16; z++)
                         {
@@ -241,7 +242,7 @@ namespace FlatMapGen
                             }
                         }
                     }
-                    for (int y = height - 1; y < height; y++)
+                    for (int y = Math.Max(0, height - 1); y < height; y++)
                     {
                         for (int z = 0; z < 16; z++)
                         {
@@ -273,7 +274,7 @@ namespace FlatMapGen
                             }
                         }
                     }
-                    for (int y = height - 5; y < height - 1; y++)
+                    for (int y = Math.Max(0, height - 5); y < height - 1; y++)
                     {
                         for (int z = 0; z < 16; z++)
                         {
@@ -283,7 +284,7 @@ namespace FlatMapGen
                             }
                         }
                     }
-                    for (int y = height - 1; y < height; y++)
+                    for (int y = Math.Max(0, height - 1); y < height; y++)
                     {
                         for (int z = 0; z < 16; z++)
                         {

@@ -85,7 +85,7 @@ namespace Substrate
         internal readonly int Y;
         internal readonly int Z;
 
-        public SpawnPoint(int x, int z, int y)
+        public SpawnPoint(int x, int y, int z)
         {
             X = x;
             Y = y;

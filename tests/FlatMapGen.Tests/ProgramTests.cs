@@ -57,6 +57,14 @@ namespace FlatMapGen.Tests
             Directory.Delete(World, true);
             Run(World, "1", "10", "sand", "creative");
             Assert.Equal(12, Tag(Chunk(), "Blocks")[4 + 9]);
+
+            // No layer is written below y 0: height 3 is all material, height 0 bedrock alone.
+            Directory.Delete(World, true);
+            Run(World, "1", "3", "stone", "survival");
+            Assert.Equal(new byte[] { 1, 1, 1, 0 }, Tag(Chunk(), "Blocks").Slice(4, 4).ToArray());
+            Directory.Delete(World, true);
+            Run(World, "1", "0", "stone", "survival");
+            Assert.Equal(new byte[] { 7, 7, 0 }, Tag(Chunk(), "Blocks").Slice(4, 3).ToArray());
         }
 
         [Theory]
