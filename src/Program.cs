@@ -180,11 +180,11 @@ namespace FlatMapGen
                 case "dirt":
                     for (int y = 0; y < 2; y++)
                     {
-                        for (int z = 0; z < 16; z++)
+                        for (int x = 0; x < 16; x++)
                         {
-                            for (int x = 0; x < 16; x++)
+                            for (int z = 0; z < 16; z++)
                             {
-                                chunk.Blocks.SetID(z, y, x, BlockInfo.Bedrock.ID);
+                                chunk.Blocks.SetID(x, y, z, BlockInfo.Bedrock.ID);
                             }
                         }
                     }
@@ -192,31 +192,31 @@ namespace FlatMapGen
                     // cover every layer from 2 to height - 1, each with the same block.
                     for (int y = Math.Max(0, height - 5); y < height - 1; y++)
                     {
-                        for (int z = 0; z < 16; z++)
+                        for (int x = 0; x < 16; x++)
                         {
-                            for (int x = 0; x < 16; x++)
+                            for (int z = 0; z < 16; z++)
                             {
-                                chunk.Blocks.SetID(z, y, x, BlockInfo.Dirt.ID);
+                                chunk.Blocks.SetID(x, y, z, BlockInfo.Dirt.ID);
                             }
                         }
                     }
                     for (int y = Math.Max(0, height - 1); y < height; y++)
                     {
-                        for (int z = 0; z < 16; z++)
+                        for (int x = 0; x < 16; x++)
                         {
-                            for (int x = 0; x < 16; x++)
+                            for (int z = 0; z < 16; z++)
                             {
-                                chunk.Blocks.SetID(z, y, x, BlockInfo.Dirt.ID);
+                                chunk.Blocks.SetID(x, y, z, BlockInfo.Dirt.ID);
                             }
                         }
                     }
                     for (int y = 2; y < height - 5; y++)
                     {
-                        for (int z = 0; z < 16; z++)
+                        for (int x = 0; x < 16; x++)
                         {
-                            for (int x = 0; x < 16; x++)
+                            for (int z = 0; z < 16; z++)
                             {
-                                chunk.Blocks.SetID(z, y, x, BlockInfo.Dirt.ID);
+                                chunk.Blocks.SetID(x, y, z, BlockInfo.Dirt.ID);
                             }
                         }
                     }
@@ -224,41 +224,41 @@ namespace FlatMapGen
                 case "stone":
                     for (int y = 0; y < 2; y++)
                     {
-                        for (int z = 0; z < 16; z++)
+                        for (int x = 0; x < 16; x++)
                         {
-                            for (int x = 0; x < 16; x++)
+                            for (int z = 0; z < 16; z++)
                             {
-                                chunk.Blocks.SetID(z, y, x, BlockInfo.Bedrock.ID);
+                                chunk.Blocks.SetID(x, y, z, BlockInfo.Bedrock.ID);
                             }
                         }
                     }
                     for (int y = Math.Max(0, height - 5); y < height - 1; y++)
                     {
-                        for (int z = 0; z < 16; z++)
+                        for (int x = 0; x < 16; x++)
                         {
-                            for (int x = 0; x < 16; x++)
+                            for (int z = 0; z < 16; z++)
                             {
-                                chunk.Blocks.SetID(z, y, x, BlockInfo.Stone.ID);
+                                chunk.Blocks.SetID(x, y, z, BlockInfo.Stone.ID);
                             }
                         }
                     }
                     for (int y = Math.Max(0, height - 1); y < height; y++)
                     {
-                        for (int z = 0; z < 16; z++)
+                        for (int x = 0; x < 16; x++)
                         {
-                            for (int x = 0; x < 16; x++)
+                            for (int z = 0; z < 16; z++)
                             {
-                                chunk.Blocks.SetID(z, y, x, BlockInfo.Stone.ID);
+                                chunk.Blocks.SetID(x, y, z, BlockInfo.Stone.ID);
                             }
                         }
                     }
                     for (int y = 2; y < height - 5; y++)
                     {
-                        for (int z = 0; z < 16; z++)
+                        for (int x = 0; x < 16; x++)
                         {
-                            for (int x = 0; x < 16; x++)
+                            for (int z = 0; z < 16; z++)
                             {
-                                chunk.Blocks.SetID(z, y, x, BlockInfo.Stone.ID);
+                                chunk.Blocks.SetID(x, y, z, BlockInfo.Stone.ID);
                             }
                         }
                     }
@@ -266,41 +266,41 @@ namespace FlatMapGen
                 case "sand":
                     for (int y = 0; y < 2; y++)
                     {
-                        for (int z = 0; z < 16; z++)
+                        for (int x = 0; x < 16; x++)
                         {
-                            for (int x = 0; x < 16; x++)
+                            for (int z = 0; z < 16; z++)
                             {
-                                chunk.Blocks.SetID(z, y, x, BlockInfo.Bedrock.ID);
+                                chunk.Blocks.SetID(x, y, z, BlockInfo.Bedrock.ID);
                             }
                         }
                     }
                     for (int y = Math.Max(0, height - 5); y < height - 1; y++)
                     {
-                        for (int z = 0; z < 16; z++)
+                        for (int x = 0; x < 16; x++)
                         {
-                            for (int x = 0; x < 16; x++)
+                            for (int z = 0; z < 16; z++)
                             {
-                                chunk.Blocks.SetID(z, y, x, BlockInfo.Sand.ID);
+                                chunk.Blocks.SetID(x, y, z, BlockInfo.Sand.ID);
                             }
                         }
                     }
                     for (int y = Math.Max(0, height - 1); y < height; y++)
                     {
-                        for (int z = 0; z < 16; z++)
+                        for (int x = 0; x < 16; x++)
                         {
-                            for (int x = 0; x < 16; x++)
+                            for (int z = 0; z < 16; z++)
                             {
-                                chunk.Blocks.SetID(z, y, x, BlockInfo.Sand.ID);
+                                chunk.Blocks.SetID(x, y, z, BlockInfo.Sand.ID);
                             }
                         }
                     }
                     for (int y = 2; y < height - 5; y++)
                     {
-                        for (int z = 0; z < 16; z++)
+                        for (int x = 0; x < 16; x++)
                         {
-                            for (int x = 0; x < 16; x++)
+                            for (int z = 0; z < 16; z++)
                             {
-                                chunk.Blocks.SetID(z, y, x, BlockInfo.Sand.ID);
+                                chunk.Blocks.SetID(x, y, z, BlockInfo.Sand.ID);
                             }
                         }
                     }
