@@ -98,8 +98,7 @@ namespace FlatMapGen
 
                 // A name that already exists as a folder is rejected before anything is written,
                 // so an existing folder is never reused or overwritten.
-                bool exists = System.IO.Directory.Exists(worldName);
-                if (!exists)
+                if (!Directory.Exists(worldName))
                 {
                     Directory.CreateDirectory(worldName);
                 }
